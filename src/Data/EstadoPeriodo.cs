@@ -1,0 +1,5 @@
+namespace BiomarkerDesktop.Data
+{
+    // Enum de estados del período
+    public enum EstadoPeriodo { OK, OKOffline, BloquearSinSiguiente, BloquearSinInternetYPeriodoVencido, Error }
+}
