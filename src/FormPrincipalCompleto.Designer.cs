@@ -217,6 +217,7 @@ namespace BiomarkerDesktop
             this.btnClear.TabIndex = 16;
             this.btnClear.Text = " x";
             this.btnClear.UseVisualStyleBackColor = true;
+            this.btnClear.Click += new System.EventHandler(this.btnClear_Click);
             // 
             // txtCodigo
             // 

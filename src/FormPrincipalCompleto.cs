@@ -230,14 +230,14 @@ namespace BiomarkerDesktop
         {
             mensaje = "";
 
-            // A lapsed period that has a replacement counts as valid. Every other state blocks
+            // A period valid online or offline allows marking. Every other state blocks
             // marking and carries the message to show.
             ResultadoPeriodo resultado = PeriodoEmpresaHelper.ValidarPeriodoYResolver();
 
             switch (resultado.Estado)
             {
-                case EstadoPeriodo.PeriodoVigente:
-                case EstadoPeriodo.VencidoConReemplazo:
+                case EstadoPeriodo.OK:
+                case EstadoPeriodo.OKOffline:
                     return true;
 
                 default:

@@ -201,7 +201,7 @@ namespace BiomarkerDesktop
         }
 
         /// <summary>
-        /// Only the Vigente and Sincronizado states allow marking. Every other state returns false
+        /// Only the OK and OKOffline states allow marking. Every other state returns false
         /// with the helper's message for display.
         /// </summary>
         private bool PuedeMarcar(out string mensaje)
@@ -212,8 +212,8 @@ namespace BiomarkerDesktop
 
             switch (resultado.Estado)
             {
-                case EstadoPeriodo.Vigente:
-                case EstadoPeriodo.Sincronizado:
+                case EstadoPeriodo.OK:
+                case EstadoPeriodo.OKOffline:
                     return true;
 
                 default:

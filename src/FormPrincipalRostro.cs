@@ -174,10 +174,10 @@ namespace BiomarkerDesktop
 
             switch (resultado.Estado)
             {
-                case BiomarkerDesktop.Data.EstadoPeriodo.Valido:
-                // FechaCiegaLocal is accepted like Valido. Every other state blocks clocking and
+                case BiomarkerDesktop.Data.EstadoPeriodo.OK:
+                // OKOffline is accepted like OK. Every other state blocks clocking and
                 // returns the helper's message.
-                case BiomarkerDesktop.Data.EstadoPeriodo.FechaCiegaLocal:
+                case BiomarkerDesktop.Data.EstadoPeriodo.OKOffline:
                     return true;
 
                 default:

@@ -550,6 +550,8 @@ LIMIT 1;", cn))
                          SET Config_Nombre = @usuario, Config_pass = @password
                          WHERE TRIM(Empresa_ID) = @empresaId";
 
+                conexion.Open();
+
                 using (SQLiteCommand cmd = new SQLiteCommand(query, conexion))
                 {
                     cmd.Parameters.AddWithValue("@usuario", usuario);
@@ -564,6 +566,11 @@ LIMIT 1;", cn))
             {
                 Console.WriteLine("Error en ActualizarUsuario: " + ex.Message);
                 return false;
+            }
+            finally
+            {
+                if (conexion.State == System.Data.ConnectionState.Open)
+                    conexion.Close();
             }
         }
 
@@ -742,6 +749,36 @@ LIMIT 1;", cn))
             }
         }
 
+
+        /// <summary>
+        /// Verifica usuario y contraseña del administrador de la empresa actual.
+        /// </summary>
+        public bool ValidarUsuario(string usuario, string password)
+        {
+            try
+            {
+                using (var cn = new SQLiteConnection($"Data Source={RutaDbLocal()};Version=3;"))
+                {
+                    cn.Open();
+
+                    using (var cmd = new SQLiteCommand(@"
+                SELECT COUNT(*)
+                FROM CONFIGURACION_LOCAL
+                WHERE TRIM(Empresa_ID) = @empresaId AND Config_Nombre = @usuario AND Config_pass = @password;", cn))
+                    {
+                        cmd.Parameters.AddWithValue("@empresaId", Globales.EmpresaID?.Trim() ?? "");
+                        cmd.Parameters.AddWithValue("@usuario", usuario);
+                        cmd.Parameters.AddWithValue("@password", password);
+                        return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error al validar usuario: " + ex.Message);
+                return false;
+            }
+        }
 
         public int ObtenerPersonalIdPorDocumentoOBio(string valor)
         {

@@ -143,6 +143,12 @@ namespace BiomarkerDesktop.Logica
                         }
                         break;
                     }
+                case 3: // última Fin Intermedio 1: sigue como después de la entrada, ya sin el intermedio 1
+                    return DeterminarCodigoMarca(1, hayMarcaPreviaHoy, ultimaHoraMarcadaHoy, horaActual, horaEntrada, horaSalida,
+                        false, inicioInt1, finInt1, tieneAlmuerzo, inicioAlmuerzo, finAlmuerzo, tieneIntermedio2, inicioInt2, finInt2);
+                case 5: // última Fin Almuerzo: sólo queda el intermedio 2 y la salida
+                    return DeterminarCodigoMarca(1, hayMarcaPreviaHoy, ultimaHoraMarcadaHoy, horaActual, horaEntrada, horaSalida,
+                        false, inicioInt1, finInt1, false, inicioAlmuerzo, finAlmuerzo, tieneIntermedio2, inicioInt2, finInt2);
                 case 4: // última Almuerzo
                     {
                         codigoMarca = 5;
@@ -174,8 +180,8 @@ namespace BiomarkerDesktop.Logica
                         }
                         break;
                     }
-                // Any other last code (3, 5, 7, 8) leads to exit. After an exit, another punch is
-                // again treated as exit.
+                // Any other last code (7, 8) leads to exit. After an exit, another punch is again
+                // treated as exit.
                 default:
                     {
                         codigoMarca = 8;
