@@ -117,12 +117,7 @@ namespace BiomarkerDesktop.Data
             device.NewFrame -= Camara_NewFrame;
             device.SignalToStop();
             device.WaitForStop();
-            EnUI(() =>
-            {
-                var anterior = _preview.Image;
-                _preview.Image = null;
-                anterior?.Dispose();
-            });
+            EnUI(() => Mostrar(null));
             CambiarEstado("Cámara detenida");
         }
 
@@ -227,9 +222,7 @@ namespace BiomarkerDesktop.Data
                             return;
                         }
                     }
-                    var anterior = _preview.Image;
-                    _preview.Image = cuadro;
-                    anterior?.Dispose();
+                    Mostrar(cuadro);
                 });
                 CambiarEstado(estado);
 
@@ -431,6 +424,16 @@ namespace BiomarkerDesktop.Data
             else
                 h = Math.Max(1, (int)(w / aspecto));
             return new Rectangle(r.X + (r.Width - w) / 2, r.Y + (r.Height - h) / 2, w, h);
+        }
+
+        /// <summary>
+        /// Cambia la imagen de la vista previa y libera la anterior.
+        /// </summary>
+        private void Mostrar(Bitmap imagen)
+        {
+            var anterior = _preview.Image;
+            _preview.Image = imagen;
+            anterior?.Dispose();
         }
 
         private void CambiarEstado(string estado)

@@ -61,16 +61,16 @@ namespace BiomarkerDesktop
             }
 
             var db = new SQLiteDB();
-            if (db.Conectar() && db.GuardarEmpresa(txtEmpresa.Text.Trim(), (int)numPeriodo.Value, txtUsuario.Text.Trim(), txtPassword.Text))
+            bool registrada = db.Conectar() && db.GuardarEmpresa(txtEmpresa.Text.Trim(), (int)numPeriodo.Value, txtUsuario.Text.Trim(), txtPassword.Text);
+            db.CerrarConexion();
+            if (registrada)
             {
-                db.CerrarConexion();
                 // Globales queda con la empresa nueva antes de seguir
                 db.ObtenerEmpresaID();
                 DialogResult = DialogResult.OK;
                 return;
             }
 
-            db.CerrarConexion();
             MessageBox.Show("No se pudo registrar la empresa.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }

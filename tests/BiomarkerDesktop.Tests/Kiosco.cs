@@ -135,43 +135,38 @@ namespace BiomarkerDesktop.Tests
             Assert.True(Esperar(() => enrolar.IsCompleted) && enrolar.GetAwaiter().GetResult());
         }
 
-        protected static int Central(string sql, params object[] valores)
+        protected static int Central(string sql, params object[] valores) => EnCentral(sql, valores, cmd => cmd.ExecuteNonQuery());
+
+        protected static object CentralEscalar(string sql, params object[] valores) => EnCentral(sql, valores, cmd => cmd.ExecuteScalar());
+
+        private static T EnCentral<T>(string sql, object[] valores, Func<OdbcCommand, T> ejecutar)
         {
             using var cx = new ConexionBD().ObtenerConexion();
             using var cmd = new OdbcCommand(sql, cx);
             foreach (var v in valores) cmd.Parameters.AddWithValue("?", v);
-            return cmd.ExecuteNonQuery();
+            return ejecutar(cmd);
         }
 
-        protected static object CentralEscalar(string sql, params object[] valores)
+        /// <summary>
+        /// La base local del kiosco, abierta.
+        /// </summary>
+        protected static SQLiteConnection ConexionLocal()
         {
-            using var cx = new ConexionBD().ObtenerConexion();
-            using var cmd = new OdbcCommand(sql, cx);
-            foreach (var v in valores) cmd.Parameters.AddWithValue("?", v);
-            return cmd.ExecuteScalar();
+            var cn = new SQLiteConnection(@"Data Source=C:\DORROLOR\BD_Biomarker\BiomarkerLocal.db;Version=3;");
+            cn.Open();
+            return cn;
         }
 
-        private static SQLiteCommand ComandoLocal(SQLiteConnection cn, string sql, object[] valores)
+        protected static int Local(string sql, params object[] valores) => EnLocal(sql, valores, cmd => cmd.ExecuteNonQuery());
+
+        protected static object LocalEscalar(string sql, params object[] valores) => EnLocal(sql, valores, cmd => cmd.ExecuteScalar());
+
+        private static T EnLocal<T>(string sql, object[] valores, Func<SQLiteCommand, T> ejecutar)
         {
-            var cmd = new SQLiteCommand(sql, cn);
+            using var cn = ConexionLocal();
+            using var cmd = new SQLiteCommand(sql, cn);
             for (int i = 0; i < valores.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valores[i]);
-            return cmd;
-        }
-
-        protected static int Local(string sql, params object[] valores)
-        {
-            using var cn = new SQLiteConnection(@"Data Source=C:\DORROLOR\BD_Biomarker\BiomarkerLocal.db;Version=3;");
-            cn.Open();
-            using var cmd = ComandoLocal(cn, sql, valores);
-            return cmd.ExecuteNonQuery();
-        }
-
-        protected static object LocalEscalar(string sql, params object[] valores)
-        {
-            using var cn = new SQLiteConnection(@"Data Source=C:\DORROLOR\BD_Biomarker\BiomarkerLocal.db;Version=3;");
-            cn.Open();
-            using var cmd = ComandoLocal(cn, sql, valores);
-            return cmd.ExecuteScalar();
+            return ejecutar(cmd);
         }
 
         /// <summary>

@@ -20,9 +20,8 @@ namespace BiomarkerDesktop.Tests
         /// </summary>
         private static void PendientesLocales()
         {
-            using (var cn = new SQLiteConnection(@"Data Source=C:\DORROLOR\BD_Biomarker\BiomarkerLocal.db;Version=3;"))
+            using (var cn = ConexionLocal())
             {
-                cn.Open();
                 Assert.True(new InsercionMarcas(cn).InsertarMarca(601, 9601, Empresa, DateTime.Now, DateTime.Now.TimeOfDay, 1, 0) > 0);
             }
             Local("UPDATE Personal_local SET Personal_huella = 'HUELLA-601', Personal_localSincr = 1, Personal_rostro = @p0, Personal_rostroSincr = 1 WHERE Personal_id = 601",
@@ -89,9 +88,8 @@ namespace BiomarkerDesktop.Tests
             Assert.Equal("HUELLA-LOCAL", LocalEscalar("SELECT Personal_huella FROM Personal_local WHERE Personal_id = 603"));
 
             // La marca que este kiosco ya envió no vuelve como marca de otro kiosco
-            using (var cn = new SQLiteConnection(@"Data Source=C:\DORROLOR\BD_Biomarker\BiomarkerLocal.db;Version=3;"))
+            using (var cn = ConexionLocal())
             {
-                cn.Open();
                 new InsercionMarcas(cn).InsertarMarca(604, 9604, Empresa, DateTime.Now, DateTime.Now.TimeOfDay, 1, 0);
             }
             sync.SincronizarMarcasLocales();
