@@ -130,6 +130,7 @@ namespace BiomarkerDesktop.Data
             {
                 if (_intentando) return Task.CompletedTask;
                 _intentando = true;
+                _estado = null; // "Identificando…" se muestra también en un segundo intento seguido
             }
             return IdentificarAsync();
         }
@@ -209,7 +210,9 @@ namespace BiomarkerDesktop.Data
                         _intentando = true;
                         disparar = true;
                     }
-                    estado = _intentando ? "Identificando…" : enCuadro ? "Rostro detectado, no se mueva…" : "Buscando rostro…";
+                    // Tras un intento, el resultado queda a la vista mientras el mismo rostro siga en el cuadro
+                    estado = _intentando ? "Identificando…" : !enCuadro ? "Buscando rostro…"
+                        : _esperarSalida ? null : "Rostro detectado, no se mueva…";
                 }
 
                 EnUI(() =>
@@ -224,7 +227,8 @@ namespace BiomarkerDesktop.Data
                     }
                     Mostrar(cuadro);
                 });
-                CambiarEstado(estado);
+                if (estado != null)
+                    CambiarEstado(estado);
 
                 if (disparar)
                     _ = IdentificarAsync();
