@@ -341,7 +341,7 @@ namespace BiomarkerDesktop
             }
         }
 
-        private static void AplicarFaceConfigAlManager(
+        internal static void AplicarFaceConfigAlManager(
             BiomarkerDesktop.Data.FaceRecognitionManager fm,
             BiomarkerDesktop.Data.FaceConfigDto cfg)
         {

@@ -63,20 +63,11 @@ namespace BiomarkerDesktop.Forms
         private void FormRegistroRostro_Load(object sender, EventArgs e)
         {
             var cfg = new SQLiteDB().LeerFaceConfig();
-            _manager = new FaceRecognitionManager(pbPreview, false, cfg.ShotsPerAttempt)
-            {
-                RequireFaceInFrame = cfg.RequireFaceInFrame,
-                MinSkinPct = cfg.MinSkinPct,
-                MinSharpness = cfg.MinSharpness,
-                CenterRoiRatio = cfg.CenterRoiRatio,
-                OverlayPadding = cfg.OverlayPadding,
-                OverlayOvalThickness = cfg.OverlayThickness,
-                OverlayAspect = cfg.OverlayAspect,
-                OverlayYOffsetPct = cfg.OverlayYOffsetPct,
-                FaceStableMs = cfg.FaceStableMs,
-                ShotIntervalMs = cfg.ShotIntervalMs,
-                AutoFaceTrigger = false
-            };
+            _manager = new FaceRecognitionManager(pbPreview, false, cfg.ShotsPerAttempt);
+            FormPrincipalRostro.AplicarFaceConfigAlManager(_manager, cfg);
+            // El registro es manual: sin intentos automáticos
+            _manager.SetAutoMode(false);
+            _manager.AutoFaceTrigger = false;
             _manager.OnStateChanged += s => lblEstado.Text = "Estado: " + s;
             _manager.OnNotRecognized += s => lblEstado.Text = "No se pudo registrar: " + s;
             _manager.OnError += s => lblEstado.Text = "Error: " + s;

@@ -4,7 +4,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace StandIns;
 
@@ -14,18 +13,7 @@ public sealed class Internet
 
     public Internet(int port) => listener = new TcpListener(IPAddress.Loopback, port);
 
-    public void Start()
-    {
-        listener.Start();
-        new Thread(() =>
-        {
-            while (true)
-            {
-                var client = listener.AcceptTcpClient();
-                new Thread(() => Answer(client)) { IsBackground = true }.Start();
-            }
-        }) { IsBackground = true }.Start();
-    }
+    public void Start() => Program.Serve(listener, Answer);
 
     private static void Answer(TcpClient client)
     {

@@ -5,6 +5,7 @@
 // working folder and holds faces.json, the face enrolments.
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace StandIns;
@@ -43,5 +44,19 @@ public static class Program
         Console.WriteLine("StandIns ready: T-SQL front 1433, face service 8765, internet 3128; data " + data);
         Thread.Sleep(Timeout.Infinite);
         return 0;
+    }
+
+    /// <summary>Accepts connections on a background thread, each handled on a background thread of its own.</summary>
+    internal static void Serve(TcpListener listener, Action<TcpClient> handle)
+    {
+        listener.Start();
+        new Thread(() =>
+        {
+            while (true)
+            {
+                var client = listener.AcceptTcpClient();
+                new Thread(() => handle(client)) { IsBackground = true }.Start();
+            }
+        }) { IsBackground = true }.Start();
     }
 }

@@ -24,18 +24,7 @@ public sealed class SqlServerFront
         this.backendPort = backendPort;
     }
 
-    public void Start()
-    {
-        listener.Start();
-        new Thread(() =>
-        {
-            while (true)
-            {
-                var client = listener.AcceptTcpClient();
-                new Thread(() => Relay(client)) { IsBackground = true }.Start();
-            }
-        }) { IsBackground = true }.Start();
-    }
+    public void Start() => Program.Serve(listener, Relay);
 
     private void Relay(TcpClient client)
     {
