@@ -9,6 +9,7 @@ source stubs/servicios.sh
 
 EXE="$ROOT/src/bin/Release/net48/BiomarkerDesktop.exe"
 KIOSCO="$ROOT/run/kiosco"
+export BIOMARKER_KIOSCO="$KIOSCO"   # where the PowerShell stand-in starts a restarted copy
 
 # The program, then any copy that the PowerShell stand-in restarts after a settings change.
 ejecutar() {

@@ -16,6 +16,7 @@ namespace BiomarkerDesktop
         private FingerprintManager fingerprintManager;
         private FaceRecognitionManager faceManager;
         private bool bloqueoPeriodoActivo;
+        private bool cerrando;
         /// <summary>
         /// Tightens the crop aspect by 8% over the viewer's aspect, so the cropped frame is
         /// narrower than the box and Zoom leaves bars above and below. Example: a 632x475 box gives
@@ -1043,6 +1044,9 @@ namespace BiomarkerDesktop
         // ========== EVENTOS DE CIERRE ==========
         private void FormPrincipal_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // Under Mono, Application.Exit() raises FormClosing again on this form.
+            if (cerrando) return;
+            cerrando = true;
             // Each device is stopped in its own try so one failure does not block the others or
             // the timer cleanup.
             try { fingerprintManager?.StopCapture(); } catch { }

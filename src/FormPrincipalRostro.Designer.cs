@@ -313,6 +313,7 @@ namespace BiomarkerDesktop
             btnMarcar.TabIndex = 0;
             btnMarcar.Text = " MARCAR";
             btnMarcar.UseVisualStyleBackColor = false;
+            btnMarcar.Click += btnMarcar_Click;
             // 
             // btnNum6
             // 

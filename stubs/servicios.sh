@@ -5,7 +5,7 @@
 
 ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 PG_VER=${PG_VER:-15}
-PAQUETES="mono-devel libmono-system-windows-forms4.0-cil libgdiplus xvfb xauth unixodbc odbc-postgresql postgresql"
+PAQUETES="mono-devel libmono-system-windows-forms4.0-cil libgdiplus xvfb xauth unixodbc odbc-postgresql postgresql fonts-crosextra-carlito"
 STANDINS_PID=
 PG_INICIADO=
 

@@ -55,6 +55,29 @@ namespace BiomarkerDesktop.Tests
         }
 
         [Fact]
+        public void EnElKioscoDeSoloCamaraElPinTecleadoYMarcarMarcanLaEntrada()
+        {
+            RegistrarEmpresa(DateTime.Now.Year, usaCamara: true);
+            AltaPersonal(505, "EVA PIN", 9505, "40505");
+
+            var form = new FormPrincipalRostro();
+            form.Show();
+            try
+            {
+                foreach (char digito in "9505")
+                    Pulsar(Control<Button>(form, "btnNum" + digito));
+                Pulsar(Control<Button>(form, "btnMarcar"));
+
+                Assert.Equal(1L, Convert.ToInt64(LocalEscalar("SELECT COUNT(*) FROM Marcas_Locales WHERE Personal_id = 505 AND Codigo_marca = 1")));
+                Assert.True(Esperar(() => MarcasCentrales(505, 1) == 1), "La marca no llegó a HORABIO");
+            }
+            finally
+            {
+                Apagar(form);
+            }
+        }
+
+        [Fact]
         public void ConLaHuellaMarcaALaPersonaYUnaHuellaDesconocidaNoMarca()
         {
             RegistrarEmpresa(DateTime.Now.Year, usaLector: true);
