@@ -364,15 +364,16 @@ namespace BiomarkerDesktop
         }
 
         /// <summary>
-        /// In fingerprint-only mode the keypad, Clear and Mark stay disabled. Otherwise they are
-        /// re-enabled. This also clears the block flag.
+        /// In fingerprint-only mode with the reader in use the keypad, Clear and Mark stay
+        /// disabled. Otherwise they are re-enabled. This also clears the block flag.
         /// </summary>
         private void HabilitarMarcacionSegunModoActual()
         {
             bloqueoPeriodoActivo = false;
 
             bool utilizaLector = Globales.UtilizaLectorHuella;
-            bool soloHuella = Globales.SoloMarcarConHuella;
+            // Fingerprint-only counts only while the reader is in use, as in iniciar_lector.
+            bool soloHuella = utilizaLector && Globales.SoloMarcarConHuella;
             // The notice label shows only when the reader is in use and fingerprint-only is set.
             bool mostrarLabel = utilizaLector && soloHuella;
 
@@ -574,15 +575,14 @@ namespace BiomarkerDesktop
                     // dialog the recorder shows.
                     registroPersonal.RegistrarMarca(id, this);
 
-                    using (var frm = new FormRespuesta("✅ Rostro reconocido", true))
-                    {
-                        frm.Show(this);
+                    // Modeless: closing it after the delay also disposes it
+                    var frm = new FormRespuesta("✅ Rostro reconocido", true);
+                    frm.Show(this);
 
-                        Task.Delay(1800).ContinueWith(_ =>
-                        {
-                            try { frm.Invoke(new Action(frm.Close)); } catch { }
-                        });
-                    }
+                    Task.Delay(1800).ContinueWith(_ =>
+                    {
+                        try { frm.Invoke(new Action(frm.Close)); } catch { }
+                    });
                 }
                 catch { }
             };
@@ -594,15 +594,13 @@ namespace BiomarkerDesktop
                     lblRostroEstado.ForeColor = System.Drawing.Color.Black;
                     lblRostroEstado.Text = $"No reconocido: {reason}";
 
-                    using (var frm = new FormRespuesta("❌ " + reason, false))
-                    {
-                        frm.Show(this);
+                    var frm = new FormRespuesta("❌ " + reason, false);
+                    frm.Show(this);
 
-                        Task.Delay(1800).ContinueWith(_ =>
-                        {
-                            try { frm.Invoke(new Action(frm.Close)); } catch { }
-                        });
-                    }
+                    Task.Delay(1800).ContinueWith(_ =>
+                    {
+                        try { frm.Invoke(new Action(frm.Close)); } catch { }
+                    });
                 }
                 catch { }
             };
@@ -614,15 +612,13 @@ namespace BiomarkerDesktop
                     lblRostroEstado.ForeColor = System.Drawing.Color.Black;
                     lblRostroEstado.Text = $"Error: {msg}";
 
-                    using (var frm = new FormRespuesta("⚠️ Servicio local no disponible.", false))
-                    {
-                        frm.Show(this);
+                    var frm = new FormRespuesta("⚠️ Servicio local no disponible.", false);
+                    frm.Show(this);
 
-                        Task.Delay(1800).ContinueWith(_ =>
-                        {
-                            try { frm.Invoke(new Action(frm.Close)); } catch { }
-                        });
-                    }
+                    Task.Delay(1800).ContinueWith(_ =>
+                    {
+                        try { frm.Invoke(new Action(frm.Close)); } catch { }
+                    });
                 }
                 catch { }
             };
@@ -1072,6 +1068,7 @@ namespace BiomarkerDesktop
         // ========== MÉTODOS DE LIMPIEZA ==========
         private void InicializarTemporizadorLimpieza()
         {
+            huellaTimer?.Dispose(); // the timer of an earlier start
             huellaTimer = new Timer();
             // The image is cleared on a fixed 8-second cycle, not 8 seconds after each scan, so a
             // print stays visible for anywhere between 0 and 8 seconds.

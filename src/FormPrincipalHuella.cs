@@ -648,11 +648,11 @@ namespace BiomarkerDesktop
                         config.ShowDialog();
                     }
 
-                    // 3) SIEMPRE reiniciar si la cámara está habilitada (aunque use huella también)
+                    // 3) SIEMPRE reiniciar si la cámara está habilitada (aunque use huella también);
+                    // sólo vuelve si no pudo reiniciar, y entonces el lector se reinicia abajo
                     if (Globales.UtilizaCamara)
                     {
                         ReiniciarAplicacionConPS();   // <- lanza OTRO proceso y cierra este
-                        return;
                     }
 
                     // 4) Caso normal sin cámara: reinicializa el lector y sigue
@@ -671,8 +671,8 @@ namespace BiomarkerDesktop
             var pid = Process.GetCurrentProcess().Id;
             var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scripts", "RestartApp.ps1");
 
-            // If the script is missing, the method returns without stopping anything. The caller
-            // has already returned, so the reader stays stopped.
+            // If the script is missing, the method returns without stopping anything, and the
+            // caller starts the reader again.
             if (!File.Exists(script))
             {
                 MessageBox.Show("No se encontró el script:\n" + script, "Reinicio",
@@ -730,6 +730,7 @@ namespace BiomarkerDesktop
 
         private void InicializarTemporizadorLimpieza()
         {
+            huellaTimer?.Dispose(); // el de un inicio anterior del lector
             huellaTimer = new System.Windows.Forms.Timer();  // Especificando System.Windows.Forms.Timer
             // The fingerprint image is cleared every 8000 ms (8 s), regardless of when it was
             // captured.

@@ -564,9 +564,13 @@ namespace BiomarkerDesktop
             sync.SincronizarMarcasDelDia();
 
             // Sync can change the camera and face settings stored in SQLite. The configuration is
-            // reread and recognition restarted so the running manager matches the stored values.
-            CargarConfigLocalDeSQLite();
-            IniciarRostro();
+            // reread and recognition restarted so the running manager matches the stored values,
+            // on the UI thread, since the 10-minute sync runs on a thread-pool thread.
+            this.Invoke(new Action(() =>
+            {
+                CargarConfigLocalDeSQLite();
+                IniciarRostro();
+            }));
         }
 
         private void FormPrincipalCompleto_Resize(object? sender, EventArgs e)

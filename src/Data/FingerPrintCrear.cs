@@ -238,11 +238,6 @@ namespace BiomarkerDesktop.Data
                 BitmapFormat.GetBitmap(FPBuffer, mfpWidth, mfpHeight, ref memoryStream);
                 var bmp = new Bitmap(memoryStream);
 
-                // Actualiza la imagen en el PictureBox
-                pictureBox.Image = bmp;
-
-
-
                 // Genera el template en Base64
                 string base64 = Convert.ToBase64String(FPBuffer);
 
@@ -252,7 +247,9 @@ namespace BiomarkerDesktop.Data
                 {
                     pictureBox.Invoke(new Action(() =>
                     {
+                        var anterior = pictureBox.Image;
                         pictureBox.Image = bmp;  // ✅ Muestra la huella capturada correctamente
+                        anterior?.Dispose();
                     }));
 
                     // Si el handle está vacío, inicializa y carga plantillas
@@ -263,7 +260,7 @@ namespace BiomarkerDesktop.Data
 
                         foreach (var kvp in huellasDB)
                         {
-                            int userId = kvp.Key;
+                            int userId = kvp.Value.Item2;
                             byte[] template = kvp.Value.Item1;
 
                             if (template != null)
@@ -276,13 +273,17 @@ namespace BiomarkerDesktop.Data
                     // Identificación sin mostrar error  
 
                     int fid = 0, score = 0;
-                    // fid is the cache key of the best match. fid > 0 counts as a hit.
+                    // fid is the UserId of the best match. fid > 0 counts as a hit.
                     int ret = zkfp2.DBIdentify(dbHandle, CapTmp, ref fid, ref score);
 
-                    if (ret == ZKFP_ERR_OK && fid > 0)
+                    if (ret == ZKFP_ERR_OK && fid > 0 && fid != _personalId)
                     {
-                        // Se encontró una huella registrada, elimina la plantilla
-                        int delResult = fpInstance.DelRegTemplate(fid);
+                        // La huella ya es de otro usuario: esta presión no cuenta
+                        lblMessage.Invoke(new Action(() =>
+                        {
+                            lblMessage.Text = "La huella ya está registrada para otro usuario";
+                        }));
+                        return;
                     }
 
                     // Validar que la huella sea del mismo dedo en los registros 
@@ -299,7 +300,7 @@ namespace BiomarkerDesktop.Data
                         {
                             lblMessage.Text = string.Format("Por favor, presione el mismo dedo {0} veces para el registro", REGISTER_FINGER_COUNT);
                         }
-
+                        return;
                     }
 
                     // Guardar la plantilla capturada en RegTmps
@@ -420,6 +421,7 @@ namespace BiomarkerDesktop.Data
             {
 
                 Console.WriteLine("Error al mostrar la huella: " + ex.Message);
+                MessageBox.Show("Error al procesar la huella: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -517,8 +519,10 @@ namespace BiomarkerDesktop.Data
                         {
                             Console.WriteLine($"Huella insertada correctamente en SQL Server para usuario {userId}.");
 
-                            // ✅ 2. También guardar en SQLite y marcar como sincronizado
-                            return GuardarHuellaEnSQLite(userId, base64Template, false);
+                            // ✅ 2. También guardar en SQLite y marcar como sincronizado; sin fila
+                            // local la huella igual quedó registrada en la base central
+                            GuardarHuellaEnSQLite(userId, base64Template, false);
+                            return true;
                         }
                     }
                 }
@@ -588,21 +592,30 @@ namespace BiomarkerDesktop.Data
         }
 
         /// <summary>
-        /// Sets the stop flag, closes the device and notifies subscribers. Join is skipped when
-        /// called from the capture thread itself, because a thread waiting on itself would never
-        /// return.
+        /// Sets the stop flag, waits for the capture loop, closes the device, frees the
+        /// identification cache and notifies subscribers. Join is skipped when called from the
+        /// capture thread itself, because a thread waiting on itself would never return. While
+        /// waiting, messages are processed, so a press that the capture thread is handing to the
+        /// UI thread (Invoke) can finish.
         /// </summary>
         public void StopCapture()
         {
             bIsTimeToDie = true;
+
+            if (captureThread != null && captureThread != Thread.CurrentThread)
+            {
+                while (!captureThread.Join(30)) // ✅ Espera a que la captura termine si está en un hilo
+                    Application.DoEvents();
+            }
+
             fpInstance.CloseDevice();
             fpInstance.Finalize();
-            LimpiarCampos();
-
-            if (captureThread != Thread.CurrentThread)
+            if (dbHandle != IntPtr.Zero)
             {
-                captureThread?.Join(); // ✅ Espera a que la captura termine si está en un hilo
+                zkfp2.DBFree(dbHandle);
+                dbHandle = IntPtr.Zero;
             }
+            LimpiarCampos();
         }
 
         /// <summary>
@@ -659,8 +672,8 @@ namespace BiomarkerDesktop.Data
 
         /// <summary>
         /// This UPDATE only touches an existing Personal_local row. If the employee has no local
-        /// row it returns false, which the caller reports as the fingerprint being already
-        /// registered.
+        /// row it returns false; after a failed central insert the caller then reports the
+        /// fingerprint as already registered.
         /// </summary>
         private bool GuardarHuellaEnSQLite(int userId, string base64Huella, bool pendienteSincronizacion)
         {
@@ -734,9 +747,9 @@ namespace BiomarkerDesktop.Data
         }
 
         /// <summary>
-        /// Rebuilds the identification cache from SQLite rather than from the central database, so
-        /// its keys become Personal_id. A failure leaves dbHandle either zero or only partly
-        /// filled.
+        /// Rebuilds the identification cache from SQLite rather than from the central database; its
+        /// keys are Personal_id, as the central load keys by UserId. A failure leaves dbHandle
+        /// either zero or only partly filled.
         /// </summary>
         private void ReiniciarDBHandle()
         {

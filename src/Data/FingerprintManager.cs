@@ -177,11 +177,6 @@ namespace BiomarkerDesktop.Data
                 BitmapFormat.GetBitmap(FPBuffer, mfpWidth, mfpHeight, ref memoryStream);
                 var bmp = new Bitmap(memoryStream);
 
-                // Actualiza la imagen en el PictureBox
-                pictureBox.Image = bmp;
-
-
-
                 // Genera el template en Base64
                 string base64 = Convert.ToBase64String(FPBuffer);
 
@@ -189,7 +184,9 @@ namespace BiomarkerDesktop.Data
                 {
                     pictureBox.Invoke(new Action(() =>
                     {
+                        var anterior = pictureBox.Image;
                         pictureBox.Image = bmp;  // ✅ Muestra la huella capturada correctamente
+                        anterior?.Dispose();
                     }));
 
                     // The cache is freed and rebuilt from SQLite on every press, so templates
@@ -271,12 +268,15 @@ namespace BiomarkerDesktop.Data
         }
         /// <summary>
         /// Joins before closing the device so the loop is not mid-call on a closed device. Calling
-        /// it from the capture thread would wait on itself forever.
+        /// it from the capture thread would wait on itself forever. While waiting, messages are
+        /// processed, so a press that the capture thread is handing to the UI thread (Invoke) can
+        /// finish.
         /// </summary>
         public void StopCapture()
         {
             bIsTimeToDie = true;
-            captureThread?.Join();
+            while (captureThread != null && !captureThread.Join(30))
+                Application.DoEvents();
 
             fpInstance.CloseDevice();
             fpInstance.Finalize();

@@ -292,11 +292,11 @@ namespace BiomarkerDesktop.Data
                         estadoIntermedio
                     );
 
-                    // A failed local insert ends the step silently: nothing is sent to the server
-                    // and no confirmation or error dialog is shown.
+                    // A failed local insert ends the step: nothing is sent to the server and the
+                    // catch below shows the error dialog.
                     if (id_local <= 0)
                     {
-                        return;
+                        throw new InvalidOperationException("No se pudo guardar la marca en la base local.");
                     }
 
                     // 4) Sincronizar con SQL Server
@@ -388,6 +388,15 @@ namespace BiomarkerDesktop.Data
             catch (Exception ex)
             {
                 Console.WriteLine("❌ Error al registrar la marca: " + ex.Message);
+
+                formularioPadre?.Invoke(new MethodInvoker(() =>
+                {
+                    SonidoMarcoError();
+
+                    var formulario = new FormRespuesta("No se pudo registrar la marca. Intente nuevamente.", false);
+                    formulario.StartPosition = FormStartPosition.CenterParent;
+                    formulario.ShowDialog(formularioPadre);
+                }));
             }
         }
 
@@ -418,6 +427,8 @@ namespace BiomarkerDesktop.Data
             ultimoCodigoNoNull = 0;
             hayMarcaPreviaHoy = false;
             ultimaHoraMarcadaHoy = null;
+            // Today is the date of the same clock that stamps PersFecha, not SQLite's UTC date.
+            string hoy = HoraAppHelper.ObtenerHoraActual().ToString("yyyy-MM-dd");
 
             try
             {
@@ -483,12 +494,13 @@ namespace BiomarkerDesktop.Data
                         SELECT 1
                         FROM Marcas_Locales
                         WHERE Personal_id = @personalID
-                          AND PersFecha = DATE('now')
+                          AND PersFecha = @hoy
                     ) THEN 1 ELSE 0 END;";
                 
                 using (var cmd = new SQLiteCommand(sqlHayMarcaHoy, conexion))
                 {
                     cmd.Parameters.AddWithValue("@personalID", personalID);
+                    cmd.Parameters.AddWithValue("@hoy", hoy);
                     var resultObj = cmd.ExecuteScalar();
                     if (resultObj != null && resultObj.ToString() == "1")
                         hayMarcaPreviaHoy = true;
@@ -501,13 +513,14 @@ namespace BiomarkerDesktop.Data
                     SELECT PersHora
                     FROM Marcas_Locales
                     WHERE Personal_id = @personalID
-                      AND PersFecha = DATE('now')
+                      AND PersFecha = @hoy
                     ORDER BY PersHora DESC
                     LIMIT 1;";
 
                 using (var cmd = new SQLiteCommand(sqlUltimaHoraHoy, conexion))
                 {
                     cmd.Parameters.AddWithValue("@personalID", personalID);
+                    cmd.Parameters.AddWithValue("@hoy", hoy);
                     var resultObj = cmd.ExecuteScalar();
                     if (resultObj != null && TimeSpan.TryParse(resultObj.ToString(), out var t))
                         ultimaHoraMarcadaHoy = t;
@@ -518,7 +531,7 @@ namespace BiomarkerDesktop.Data
                     SELECT Codigo_marca
                     FROM Marcas_Locales
                     WHERE Personal_id = @personalID
-                      AND PersFecha = DATE('now')
+                      AND PersFecha = @hoy
                       AND Codigo_marca IS NOT NULL
                       AND Codigo_marca <> 0
                     ORDER BY PersHora DESC
@@ -527,6 +540,7 @@ namespace BiomarkerDesktop.Data
                 using (var cmd = new SQLiteCommand(sqlUltMarcaNoNull, conexion))
                 {
                     cmd.Parameters.AddWithValue("@personalID", personalID);
+                    cmd.Parameters.AddWithValue("@hoy", hoy);
                     var resultObj = cmd.ExecuteScalar();
 
                     if (resultObj != null && int.TryParse(resultObj.ToString(), out var code))

@@ -38,7 +38,7 @@ namespace BiomarkerDesktop.Data
                         File.Copy(rutaModelo, rutaDestino);
                         Console.WriteLine("✅ Base de datos creada desde el modelo.");
                     }
-                    else if (!File.Exists(rutaModelo))
+                    else if (!File.Exists(rutaDestino))
                     {
                         Console.WriteLine("⚠️ No se encontró el archivo modelo: " + rutaModelo);
                         return false;
@@ -300,6 +300,7 @@ CREATE TABLE IF NOT EXISTS CONFIGURACION_LOCAL (
             catch (Exception ex)
             {
                 Console.WriteLine("Error al crear/verificar tablas: " + ex.Message);
+                throw;
             }
         }
 

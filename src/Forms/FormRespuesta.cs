@@ -38,12 +38,12 @@ namespace BiomarkerDesktop.Forms
 
             _exito = exito;
             this.Opacity = 1.0;
-            // The region is built from ClientRectangle at this moment, which is the 800x450 set in
-            // InitializeComponent; ConfigureLayout resizes the form afterwards without rebuilding
-            // the region.
-            ApplyRoundedCorners(20);
 
             ConfigureLayout(mensaje, exito);
+
+            // The region is built from ClientRectangle, so it comes after ConfigureLayout has set
+            // the final 750x260 size.
+            ApplyRoundedCorners(20);
 
             // Reproducir sonido al mostrar
             PlayResultSound(exito);
@@ -162,6 +162,7 @@ namespace BiomarkerDesktop.Forms
                 FlatStyle = FlatStyle.Flat,
                 Width = 30,
                 Height = 30,
+                Location = new Point(ClientSize.Width - 30 - Padding.Right, Padding.Top),
                 Anchor = AnchorStyles.Top | AnchorStyles.Right,
                 BackColor = Color.Transparent,
                 ForeColor = Color.Black
@@ -197,6 +198,7 @@ namespace BiomarkerDesktop.Forms
                                  : System.Drawing.SystemIcons.Error.ToBitmap())
             };
             mainLayout.Controls.Add(pic, 0, 0);
+            this.FormClosed += (s, e) => pic.Image?.Dispose();
 
             // Panel derecha
             TableLayoutPanel rightPanel = new TableLayoutPanel

@@ -374,6 +374,9 @@ namespace BiomarkerDesktop.Forms
                         {
                             // The panel is cleared only after the query succeeds, so a failing
                             // query leaves the previous list on screen and shows the error box.
+                            // The old cards are disposed, which also frees their icons and tips.
+                            for (int i = flowLayoutPanel1.Controls.Count - 1; i >= 0; i--)
+                                flowLayoutPanel1.Controls[i].Dispose();
                             flowLayoutPanel1.Controls.Clear();
                             int cont = 0;
 
@@ -486,6 +489,7 @@ namespace BiomarkerDesktop.Forms
                                     }
 
                                     var tip = new ToolTip { ShowAlways = true };
+                                    btnPendiente.Disposed += (s, e) => { tip.Dispose(); btnPendiente.BackgroundImage?.Dispose(); };
                                     if (faltaHuella && !faltaRostro)
                                         tip.SetToolTip(btnPendiente, "Asignar huella");
                                     else if (faltaRostro && !faltaHuella)

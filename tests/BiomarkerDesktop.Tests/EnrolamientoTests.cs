@@ -34,9 +34,11 @@ namespace BiomarkerDesktop.Tests
                 .Select(p => p.Controls.OfType<Label>().Single(l => l.Text.StartsWith("Personal:")).Text).ToArray();
 
             Assert.Equal(new[] { "Personal: BETO SIN ROSTRO", "Personal: CARLA SIN NADA" }, Listados());
+            var tarjeta = lista.Controls[0];
 
             Control<TextBox>(form, "textBuscar").Text = "70703";
             Assert.Equal(new[] { "Personal: CARLA SIN NADA" }, Listados());
+            Assert.True(tarjeta.IsDisposed, "La lista anterior no se liberó");
 
             Control<TextBox>(form, "textBuscar").Text = "beto";
             Assert.Equal(new[] { "Personal: BETO SIN ROSTRO" }, Listados());
@@ -48,19 +50,52 @@ namespace BiomarkerDesktop.Tests
             RegistrarEmpresa(Anio, usaLector: true);
             AltaPersonal(704, "DANI HUELLA", 9704, "70704");
 
+            // La segunda presión es de otro dedo: no cuenta
             var form = new FormRegistroHuella(704, "DANI HUELLA", 1);
             var resultado = Modal(form, () => Task.Run(() =>
             {
-                for (int i = 0; i < 3; i++)
-                {
-                    Imagen(Lector, $"presion{i}.png", 41, rostro: false);
-                    SpinWait.SpinUntil(() => !Directory.EnumerateFiles(Lector).Any(), 10000);
-                }
-            }));
+                foreach (int dedo in new[] { 41, 42, 41, 41 })
+                    Presionar(dedo);
+            }), 20000);
 
             Assert.Equal(DialogResult.OK, resultado);
             Assert.NotNull(CentralEscalar("SELECT Template FROM FingerPrintTemplates WHERE UserId = 704 AND empresaid = ?", Empresa));
             Assert.Equal("1|0", LocalEscalar("SELECT (LENGTH(Personal_huella) > 0) || '|' || Personal_localSincr FROM Personal_local WHERE Personal_id = 704"));
+
+            // El mismo dedo no se enrola para otra persona. Se cancela mientras la interfaz está
+            // ocupada y el hilo de captura le entrega una presión: el cierre no se cuelga.
+            AltaPersonal(707, "GABI COPIA", 9707, "70707");
+            form = new FormRegistroHuella(707, "GABI COPIA", 1);
+            long cierre = -1;
+            const string registrada = "La huella ya está registrada para otro usuario";
+            resultado = Modal(form, () =>
+            {
+                var presiones = Task.Run(() => { Presionar(41); Presionar(41); });
+                Esperar(() => presiones.IsCompleted && Control<Label>(form, "lblMessage").Text == registrada);
+                Esperar(() => false, 1000); // la segunda presión termina
+                Presionar(41);
+                Thread.Sleep(500);
+                // Si el cierre se colgara, el vigía corta la captura y la demora queda a la vista
+                var captura = Campo<Thread>(Campo<FingerPrintCrear>(form, "_crear"), "captureThread");
+                using var vigia = new System.Threading.Timer(_ => captura.Abort(), null, 10000, Timeout.Infinite);
+                var reloj = System.Diagnostics.Stopwatch.StartNew();
+                form.Close();
+                cierre = reloj.ElapsedMilliseconds;
+            });
+
+            Assert.Equal(DialogResult.Cancel, resultado);
+            Assert.InRange(cierre, 0, 5000);
+            Assert.Equal(registrada, Control<Label>(form, "lblMessage").Text);
+            Assert.Null(CentralEscalar("SELECT Template FROM FingerPrintTemplates WHERE UserId = 707"));
+        }
+
+        /// <summary>
+        /// Una presión en el lector: espera a que el lector la tome.
+        /// </summary>
+        private void Presionar(int dedo)
+        {
+            Imagen(Lector, $"presion{Guid.NewGuid():N}.png", dedo, rostro: false);
+            SpinWait.SpinUntil(() => !Directory.EnumerateFiles(Lector).Any(), 10000);
         }
 
         [Fact]

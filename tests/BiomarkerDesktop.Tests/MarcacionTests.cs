@@ -1,6 +1,8 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BiomarkerDesktop.Data;
 using BiomarkerDesktop.Forms;
@@ -40,6 +42,17 @@ namespace BiomarkerDesktop.Tests
                 codigo.Text = "99999";
                 Pulsar(marcar);
                 Assert.Contains("Personal no encontrado o huella no identificada.", Mensajes);
+                Assert.Equal(0, Convert.ToInt64(LocalEscalar("SELECT COUNT(*) FROM Marcas_Locales")));
+
+                // Con la base local ocupada por otra escritura la marca no se guarda, y se avisa
+                using (var ocupada = ConexionLocal())
+                {
+                    new SQLiteCommand("BEGIN IMMEDIATE", ocupada).ExecuteNonQuery();
+                    codigo.Text = "40501";
+                    Pulsar(marcar);
+                    new SQLiteCommand("ROLLBACK", ocupada).ExecuteNonQuery();
+                }
+                Assert.Contains("No se pudo registrar la marca. Intente nuevamente.", Mensajes);
                 Assert.Equal(0, Convert.ToInt64(LocalEscalar("SELECT COUNT(*) FROM Marcas_Locales")));
 
                 codigo.Text = "40501";
@@ -143,16 +156,60 @@ namespace BiomarkerDesktop.Tests
         [Fact]
         public void ConLaSalidaYaMarcadaElDiaEstaCompletoYNoSeMarcaMas()
         {
-            RegistrarEmpresa(DateTime.Now.Year);
-            AltaPersonal(504, "DANI SALIDA", 9504, "40504");
-            Local("INSERT INTO Marcas_Locales (Personal_id, Personal_id_bio, Personal_Emp, PersFecha, PersHora, EstadoEnvio, Codigo_marca, Marca_aTiempo) VALUES (504, 9504, @p0, DATE('now'), '17:00:00', 0, 8, 0)", Empresa);
+            // Un kiosco cuya fecha ya no es la de UTC: de noche en un huso detrás de UTC, o ya en
+            // el día siguiente en uno adelantado
+            string huso = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", DateTime.UtcNow.Hour < 11 ? "Etc/GMT+12" : "Etc/GMT-14");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                // El año del reloj del servidor central (aquí en UTC)
+                RegistrarEmpresa(DateTime.UtcNow.Year);
+                AltaPersonal(504, "DANI SALIDA", 9504, "40504");
+                Local("INSERT INTO Marcas_Locales (Personal_id, Personal_id_bio, Personal_Emp, PersFecha, PersHora, EstadoEnvio, Codigo_marca, Marca_aTiempo) VALUES (504, 9504, @p0, @p1, '17:00:00', 0, 8, 0)",
+                    Empresa, DateTime.Now.ToString("yyyy-MM-dd"));
 
-            using var form = new Form();
-            _ = form.Handle;
-            new RegistroPersonal().RegistrarMarca(504, form);
+                using var form = new Form();
+                _ = form.Handle;
+                new RegistroPersonal().RegistrarMarca(504, form);
 
-            Assert.Contains("MARCAS DEL DIA YA REALIZADAS", Mensajes);
-            Assert.Equal(1L, Marcas(504));
+                Assert.Contains("MARCAS DEL DIA YA REALIZADAS", Mensajes);
+                Assert.Equal(1L, Marcas(504));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", huso);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
+        public void EnElKioscoCompletoElRostroDesconocidoSeAvisaYSinLectorElTecladoMarca()
+        {
+            RegistrarEmpresa(DateTime.Now.Year, usaCamara: true);
+            // El lector se apagó en la configuración con "sólo huella" todavía marcado
+            Local("UPDATE CONFIGURACION_LOCAL SET Config_sinMarcador = 1");
+            AltaPersonal(506, "FABI COMPLETO", 9506, "40506");
+
+            var form = new FormPrincipalCompleto();
+            form.Show();
+            try
+            {
+                Imagen(Camara, "desconocido.png", 33, rostro: true);
+                Assert.True(Esperar(() => Mensajes.Contains("❌ Rostro no reconocido")), "No se vio el aviso del rostro no reconocido");
+
+                // El control del período de cada minuto
+                typeof(Timer).GetMethod("OnTick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(Campo<Timer>(form, "timerPeriodo"), new object[] { EventArgs.Empty });
+                foreach (char digito in "9506")
+                    Pulsar(Control<Button>(form, "btnNum" + digito));
+                Pulsar(Control<Button>(form, "btnMarcar"));
+                Assert.Equal(1L, Convert.ToInt64(LocalEscalar("SELECT COUNT(*) FROM Marcas_Locales WHERE Personal_id = 506 AND Codigo_marca = 1")));
+            }
+            finally
+            {
+                Apagar(form);
+            }
         }
     }
 }
